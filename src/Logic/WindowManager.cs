@@ -14,7 +14,7 @@ using WindowTop.UI.Features.ShrinkBox;
 using static WindowTop.Helpers.Win32Native;
 using static WindowTop.Helpers.WinComApi.WinComApiWrappers;
 using static WindowTop.Helpers.WpfHelpers;
-using static WindowTop.Logic.App;
+using static WindowTop.App;
 using static WindowTop.Logic.WindowItem;
 using static WindowTop.Settings;
 using Tx = Unclassified.TxLib.Tx;
@@ -835,7 +835,7 @@ namespace WindowTop.Logic
             }
             if (cont == 0)
             {
-                Instance.ToastManager.Show(NotificationType.Information, Tx.T("Nothing to minimize"));
+                Instance.ToastManager.ShowNotification(Tx.T("Nothing to minimize"));
                 return;
             }
             Instance.ToastManager.Show(type: NotificationType.Success,

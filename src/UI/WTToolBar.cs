@@ -10,7 +10,7 @@ using NLog;
 using WindowTop.DataUnits;
 using WindowTop.Helpers;
 using WindowTop.Logic;
-using WindowTop.Settings;
+using static WindowTop.Settings;
 using WindowTop.UI.Dialogs.Helpers;
 using Timer = System.Timers.Timer;
 

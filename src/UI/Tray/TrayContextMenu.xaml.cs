@@ -7,7 +7,7 @@ using NLog;
 using SourceChord.FluentWPF;
 using WindowTop.Helpers;
 using WindowTop.Logic;
-using WindowTop.Settings;
+using static WindowTop.Settings;
 using WindowTop.UI.Dialogs.Helpers;
 
 namespace WindowTop.UI.Tray
@@ -60,11 +60,11 @@ namespace WindowTop.UI.Tray
             NotActivatedItem.Visibility = ActivationManager.IsFullVersion ? Visibility.Collapsed : Visibility.Visible;
             
             StartWithWindowsItem.IsChecked = AppCommon.IsStartWithWindows();
-            DisableToolBarMenuItem.IsChecked = !Settings.Values.ToolBar.Enabled;
-            EnableAnchorsCheckbox.IsChecked = Settings.Values.Features.Anchor.Enabled;
+            DisableToolBarMenuItem.IsChecked = !WindowTop.Settings.Values.ToolBar.Enabled;
+            EnableAnchorsCheckbox.IsChecked = WindowTop.Settings.Values.Features.Anchor.Enabled;
             
             UncheckAllLanguages();
-            switch (Settings.Values.General.Language)
+            switch (WindowTop.Settings.Values.General.Language)
             {
                 case GeneralType.LanguageType.English:
                     EnglishItem.IsChecked = true;
@@ -152,7 +152,7 @@ namespace WindowTop.UI.Tray
         /// </summary>
         private void DisableToolBarMenuItem_OnClick(object sender, RoutedEventArgs e)
         {
-            Settings.Values.ToolBar.Enabled = DisableToolBarMenuItem.IsChecked;
+            WindowTop.Settings.Values.ToolBar.Enabled = DisableToolBarMenuItem.IsChecked;
             
             if (DisableToolBarMenuItem.IsChecked)
                 WindowManager.EnableToolbarMenu(true, true);
@@ -211,7 +211,7 @@ namespace WindowTop.UI.Tray
                 return;
             }
             EnableAnchorsCheckbox.IsChecked = isChecked;
-            Settings.Values.Features.Anchor.Enabled = isChecked;
+            WindowTop.Settings.Values.Features.Anchor.Enabled = isChecked;
             // Only disabling triggers a WindowManager callback; enabling just stores the flag.
             if (isChecked == false)
             {

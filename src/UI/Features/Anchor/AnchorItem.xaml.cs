@@ -9,7 +9,7 @@ using WindowTop.UI.Features.AutoMove;
 using WindowTop.UI.Features.HighlighterBox;
 using WindowTop.UI.Features.HoverPreview;
 using static WindowTop.Helpers.Win32Native;
-using WindowTop.Settings;
+using static WindowTop.Settings;
 
 namespace WindowTop.UI.Features.Anchor
 {

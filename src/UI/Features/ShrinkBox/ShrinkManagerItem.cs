@@ -7,7 +7,7 @@ using System.Windows;
 using System.Windows.Input;
 using WindowTop.Helpers;
 using WindowTop.Logic;
-using WindowTop.Settings;
+using static WindowTop.Settings;
 using WindowTop.UI.Dialogs.Helpers;
 
 namespace WindowTop.UI.Features.ShrinkBox
@@ -675,7 +675,7 @@ namespace WindowTop.UI.Features.ShrinkBox
         /// 1, so the window remains practically invisible while hidden for live preview. Repeat
         /// calls with the same value do nothing.
         /// </summary>
-        public void EnsureOriginalWinFullyTransparent(bool enable)
+        public void EnsureOriginalWinFullyTransparent(bool enable = true)
         {
             if (enable == IsOriginalWinFullyTransparent) return;
             Win32Wrapper.SetWindowOpacity(WindowItem.Hwnd, enable ? (byte)0 : (byte)1);

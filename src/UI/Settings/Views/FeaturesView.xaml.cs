@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using WindowTop.Helpers;
 using WindowTop.Logic;
-using WindowTop.Settings;
+using static WindowTop.Settings;
 using WindowTop.UI.Features.AutoMove;
 using Application = System.Windows.Application;
 

@@ -1,0 +1,20 @@
+// Stand-in for the FluentWPF library (not served by any registry here): a window and a popup
+// with a translucent background in place of the real acrylic blur.
+using System.Windows;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+
+namespace SourceChord.FluentWPF
+{
+    public class AcrylicWindow : Window
+    {
+        public AcrylicWindow()
+        {
+            Background = new SolidColorBrush(Color.FromArgb(0xCC, 0xF3, 0xF3, 0xF3));
+        }
+    }
+
+    public class AcrylicPopup : Popup
+    {
+    }
+}
