@@ -10,7 +10,7 @@ using Forms = System.Windows.Forms;
 
 namespace WindowTop.Helpers
 {
-    public class WpfHelpers
+    public static class WpfHelpers
     {
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
 
@@ -49,13 +49,13 @@ namespace WindowTop.Helpers
             // Example: at 144 DPI, 300 physical pixels become 300 × 96/144 = 200 units.
             return x * (96d / dpiX);
         }
-        public static double DpiXConvertToVirtual(double x)
+        public static double DpiXConvertToVirtual(this double x)
         {
             return DpiXConvertToVirtual(x, dpiX);
         }
 
         // to real
-        public static double DpiXConvertToReal(double x)
+        public static double DpiXConvertToReal(this double x)
         {
             // Example: at 144 DPI, 200 units become 200 × 144/96 = 300 pixels.
             return x * (dpiX / 96d);
@@ -72,7 +72,7 @@ namespace WindowTop.Helpers
         }
 
         // to real
-        public static double DpiYConvertToReal(double y)
+        public static double DpiYConvertToReal(this double y)
         {
             return y * (dpiY / 96d);
         }
