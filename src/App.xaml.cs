@@ -81,7 +81,7 @@ namespace WindowTop
                     {
                         ToastManager.Show(NotificationType.Warning, AppName,
                         "Some other instance of the application is already running (or starting up).", TimeSpan.FromSeconds(10),
-                        onClosed: () => { Application.Current.Shutdown(); });
+                        onClose: () => { Application.Current.Shutdown(); });
                     }
 
                     return;
@@ -471,14 +471,14 @@ namespace WindowTop
                                 if (!appProcess.Start())
                                 {
                                     Instance.ToastManager.ShowError("WindowTop failed to restart itself. The app will now close",
-                                    onClosed: () => { Application.Current.Shutdown(); Exited = true; });
+                                    onClose: () => { Application.Current.Shutdown(); Exited = true; });
                                 }
 
                                 isAppCrashed = false;
                             }
                             else
                             {
-                                Instance.ToastManager.Show(NotificationType.Error, "WindowTop Error", "WindowTop crashed multiple times. The program will exit now", onClosed: () => { Application.Current.Shutdown(); Exited = true; });
+                                Instance.ToastManager.Show(NotificationType.Error, "WindowTop Error", "WindowTop crashed multiple times. The program will exit now", onClose: () => { Application.Current.Shutdown(); Exited = true; });
                             }
 
                         }
@@ -563,9 +563,9 @@ namespace WindowTop
         {
             Settings.GeneralType.LanguageType defLang = Settings.Values.General.Language;
 
-            // System is resolved once and saved, so later starts keep that choice even if the OS
+            // A language not picked yet is resolved once and saved, so later starts keep that choice even if the OS
             // language changes.
-            if (defLang == Settings.GeneralType.LanguageType.System)
+            if (defLang == Settings.GeneralType.LanguageType.Unknown)
             {
                 // For example, "de-AT" gives "de", so German. "fr" falls to English.
                 switch (CultureInfo.CurrentUICulture.TwoLetterISOLanguageName)

@@ -30,6 +30,10 @@ namespace WindowTop {
         /// file.
         /// </summary>
         private static string ConfigFileName { get; set; }
+        /// <summary>
+        /// Folder that Load chose for settings.json; the cache is kept beside it.
+        /// </summary>
+        internal static string ConfigFolder => Path.GetDirectoryName(ConfigFileName);
         public static Settings Values { get; private set; }
         /// <summary>
         /// While true, Save returns without writing, which is how Load keeps property setters from
