@@ -2,14 +2,14 @@ using System.Windows.Controls;
 using ModernWpf.Controls;
 using Unclassified.TxLib;
 using WindowTop.Helpers;
-using WindowTop.Settings;
-using WindowTop.Settings.Values;
+using static WindowTop.Settings;
 using ToggleSwitch = ModernWpf.Controls.ToggleSwitch;
 
 namespace WindowTop.UI.Settings.Views
 {
     public partial class GeneralView
     {
+        static GeneralType General => Values.General;
         /// <summary>
         /// Initial control values are set in the constructor, and those assignments raise
         /// Toggled/Selected. The executor is only marked loaded at the end, so handlers wrapped in

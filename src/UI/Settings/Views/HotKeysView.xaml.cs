@@ -6,8 +6,7 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using NLog;
 using WindowTop.Logic;
-using WindowTop.Settings;
-using WindowTop.Settings.Values;
+using static WindowTop.Settings;
 using WindowTop.UI.Settings.Controls.HotKeyControl;
 
 namespace WindowTop.UI.Settings.Views
@@ -17,6 +16,7 @@ namespace WindowTop.UI.Settings.Views
     /// </summary>
     public partial class HotKeysView
     {
+        static HotKeysType HotKeys => Values.HotKeys;
         public static bool IsHotKeysWindowActive { get; private set; }
         /// <summary>
         /// Static so other code can ask whether the hotkey page is in use without holding a
