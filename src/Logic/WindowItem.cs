@@ -11,11 +11,10 @@ using WindowTop.UI.Features.Anchor;
 using WindowTop.UI.Features.HighlighterBox;
 using WindowTop.UI.Features.ShrinkBox;
 using static WindowTop.Helpers.Win32Native;
-using static WindowTop.Settings.Values.Features;
+using static WindowTop.Settings;
 using Forms = System.Windows.Forms;
 using static Unclassified.TxLib.Tx;
 using WindowTop.UI.Features.AutoMove;
-using WindowTop.Cache;
 using Notifications.Wpf;
 using Notifications;
 
@@ -36,6 +35,10 @@ namespace WindowTop.Logic
 
         private static readonly Logger log = LogManager.GetCurrentClassLogger();
         private RECT rect;
+        static FeaturesType.OpacityModeType OpacityMode => Values.Features.OpacityMode;
+        static FeaturesType.DarkModeType DarkMode => Values.Features.DarkMode;
+        static FeaturesType.GlassModeType GlassMode => Values.Features.GlassMode;
+        static FeaturesType.AnchorFeatureType Anchor => Values.Features.Anchor;
 
         public IntPtr Hwnd { get; }
         public string ProcessName { get; private set; }

@@ -8,7 +8,7 @@ using System.Windows.Interop;
 using NLog;
 using WindowTop.Helpers;
 using WindowTop.Logic;
-using WindowTop.Settings;
+using static WindowTop.Settings;
 using WindowTop.UI.Features.AutoMove;
 using WindowTop.UI.Features.HoverPreview;
 
@@ -82,7 +82,7 @@ namespace WindowTop.UI.Features.ShrinkBox
         /// </summary>
         private bool posChanging;
 
-        private Win32Native.MONITORINFOEX currentMonitorInfoEx;
+        private Win32Native.MONITORINFOEX currentMonitorInfoEx = new Win32Native.MONITORINFOEX();
 
         public ShrinkManagerItem ShrinkManager { get; }
 
@@ -332,7 +332,7 @@ namespace WindowTop.UI.Features.ShrinkBox
                     {
                         if (ShrinkManager.IsMouseInteract)
                         {
-                            ShrinkManager.EnsureOriginalWinFullyTransparent(recursive: true);
+                            ShrinkManager.EnsureOriginalWinFullyTransparent(true);
                         }
 
                         // force keeping original window at offscreen pos where needed
