@@ -563,7 +563,7 @@ namespace WindowTop
         {
             Settings.GeneralType.LanguageType defLang = Settings.Values.General.Language;
 
-            // A language not picked yet is resolved once and saved, so later starts keep that choice even if the OS
+            // Unknown (not picked yet) is resolved once and saved, so later starts keep that choice even if the OS
             // language changes.
             if (defLang == Settings.GeneralType.LanguageType.Unknown)
             {
