@@ -83,6 +83,10 @@ namespace WindowTop
                         "Some other instance of the application is already running (or starting up).", TimeSpan.FromSeconds(10),
                         onClose: () => { Application.Current.Shutdown(); });
                     }
+                    else
+                    {
+                        Shutdown();
+                    }
 
                     return;
                 }
@@ -140,7 +144,7 @@ namespace WindowTop
 
                                 ToastManager.ShowError(Tx.T("Failed to run WindowTop as Admin_ The original process did not exited in a reasonable time"));
                                 Application.Current.Shutdown();
-                                break;
+                                return;
                             }
 
                             Thread.Sleep(500);
@@ -268,9 +272,12 @@ namespace WindowTop
             startupDialogs.Add(dialog);
         }
 
+        bool isStartupDialogShown;
+
         void ShowNextStartupDialog()
         {
-            if (startupDialogs.Count == 0)
+            isStartupDialogShown = startupDialogs.Count > 0;
+            if (!isStartupDialogShown)
                 return;
 
             // The dialog is shown before removal; its later Closed handler pulls the next entry.
@@ -348,6 +355,9 @@ namespace WindowTop
                             Process.Start("https://app-website.example/");
                         };
                         RegisterStartupDialog(dialog);
+                        // The answer comes after the queue may have run out, so it is restarted.
+                        if (!isStartupDialogShown)
+                            ShowNextStartupDialog();
                     }, null, null, true);
                 }
             }
@@ -399,7 +409,8 @@ namespace WindowTop
                     {
                         if (watch_Check30DaysTrial?.Elapsed.Hours >= 1)
                         {
-                            RefreshActivationState();
+                            // The handlers of the state change touch windows, so it runs on the UI thread.
+                            Dispatcher.Invoke(RefreshActivationState);
                             // The restart schedules the next activation refresh about an hour
                             // later.
                             watch_Check30DaysTrial.Restart();
@@ -489,6 +500,8 @@ namespace WindowTop
             {
                 log.Fatal(e);
                 Instance.ToastManager.ShowFatalError(e);
+                // Closing that last toast ends the launcher.
+                Instance.Dispatcher.BeginInvoke(new Action(() => Instance.ShutdownMode = ShutdownMode.OnLastWindowClose));
                 // Any exception ends monitoring for good; the app is no longer restarted after
                 // that.
                 return;

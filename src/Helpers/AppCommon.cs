@@ -156,10 +156,11 @@ namespace WindowTop.Helpers
                     return false;
                 }
 
-                // onlogon runs the task at every logon, "/rl highest" runs it elevated, and /f
+                // The path is quoted, since an installed copy sits under Program Files. onlogon
+                // runs the task at every logon, "/rl highest" runs it elevated, and /f
                 // replaces a task of the same name. The trailing argument lets IsStartedBySystem
                 // recognise the launch. The setting is saved only after schtasks starts.
-                if (!SchTasksExecuteCommand($@"/create /sc onlogon /tn ""{RUN_WINDOWTOP_AS_ADMIN_TASKNAME}"" /tr ""{Forms.Application.ExecutablePath} {ARG_CMD_RUN_BY_SCHTASKS} "" /rl highest /f", Tx.T("Set WindowTop to start with Windows")))
+                if (!SchTasksExecuteCommand($@"/create /sc onlogon /tn ""{RUN_WINDOWTOP_AS_ADMIN_TASKNAME}"" /tr ""\""{Forms.Application.ExecutablePath}\"" {ARG_CMD_RUN_BY_SCHTASKS} "" /rl highest /f", Tx.T("Set WindowTop to start with Windows")))
                     return false;
 
                 Settings.Values.General.StartWithWindows = true;

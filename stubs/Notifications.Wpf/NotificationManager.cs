@@ -81,9 +81,13 @@ namespace Notifications.Wpf
             toast.Loaded += (sender, args) =>
             {
                 double bottom = SystemParameters.WorkArea.Bottom;
+                // Only the toasts opened before this one are placed yet; it stacks above them.
                 foreach (var open in openToasts)
-                    if (open != toast)
-                        bottom = Math.Min(bottom, open.Top);
+                {
+                    if (open == toast)
+                        break;
+                    bottom = Math.Min(bottom, open.Top);
+                }
                 toast.Left = SystemParameters.WorkArea.Right - toast.ActualWidth - 8;
                 toast.Top = bottom - toast.ActualHeight - 8;
             };

@@ -96,6 +96,16 @@ namespace WindowTop.UI.Tray
             Win32Native.SetWindowCompositionAttribute(hWnd, ref accentPolicyEnum);
         }
 
+        /// <summary>
+        /// The menu window goes away with its root submenu, after a click or a click elsewhere;
+        /// the nested submenus bubble the same event and are skipped.
+        /// </summary>
+        private void ProgramTryContextMenu_OnSubmenuClosed(object sender, RoutedEventArgs e)
+        {
+            if (e.OriginalSource == ProgramTryContextMenu)
+                Hide();
+        }
+
         private void OnExitClick(object sender, RoutedEventArgs e)
         {
             App.Instance.ExitProgram();
