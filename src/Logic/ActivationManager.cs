@@ -56,13 +56,13 @@ namespace WindowTop.Logic
         }
 
         /// <summary>
-        /// Recomputes the trial state from its start time; an expired, missing or unreadable start
-        /// gives no trial.
+        /// Recomputes the trial state from its start time; an expired, future, missing or unreadable
+        /// start gives no trial.
         /// </summary>
         public static void UpdateTrailMode()
         {
             var daysLeft = 0.0;
-            if (DateTime.TryParse(Activation.TrialRegisterTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime trialStart))
+            if (DateTime.TryParse(Activation.TrialRegisterTime, CultureInfo.InvariantCulture, DateTimeStyles.None, out DateTime trialStart) && trialStart <= DateTime.Now)
                 daysLeft = (trialStart.AddDays(TrialDays) - DateTime.Now).TotalDays;
             IsTrialMode = !isKeyActivated && daysLeft > 0;
             DaysLeft = IsTrialMode ? (int) Math.Ceiling(daysLeft) : 0;

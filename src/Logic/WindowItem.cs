@@ -957,7 +957,7 @@ namespace WindowTop.Logic
         private void OnGlassRequestFailure(string errorMessage)
         {
             WpfHelpers.RunInUiThread(() => {
-                if (WindowManager.ToolBarMenu.IsShown && WindowManager.ToolBarMenu.Hwnd == Hwnd) {
+                if (WindowManager.ToolBarMenu.IsShown && WindowManager.ToolBarMenu.WindowItem == this) {
                     WindowManager.ToolBarMenu.UpdateGlassButtonUI();
                 }
                 App.Instance.ToastManager.ShowError(T("Operation failed_ Error") + " " + errorMessage);
@@ -1115,6 +1115,8 @@ namespace WindowTop.Logic
                 YesNoDialog.ShowNotActivatedYesNoDialog();
                 return;
             }
+            // Another window of this program may have saved the entry that this one must write to.
+            WindowSettings = Settings.Values.GetWindowSettings(ProcessName) ?? WindowSettings;
 
             Settings.DisableAutoSave();
 
@@ -1400,6 +1402,8 @@ namespace WindowTop.Logic
                     DisableDarkMode(() => EnableDarkMode(), showNotification : true);
                 }
             } else {
+                // Here the full-version options change whenever they were on.
+                fullFeaturesConfigChanged = DarkModeFilterImages || DarkModeAutoDisable;
                 DarkModeFilterImages = DarkModeAutoDisable = false;
                 if (IsDarkMode && fullFeaturesConfigChanged) {
                     DisableDarkMode(() => EnableDarkMode(), showNotification: true);
@@ -1410,6 +1414,7 @@ namespace WindowTop.Logic
                 if (AnchorItem != null) {
                     DisableAnchorItem();
                 }
+                DisableHighlighter();
             }
         }
 

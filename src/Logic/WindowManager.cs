@@ -708,6 +708,11 @@ namespace WindowTop.Logic
                 {
                     windowItem.DisableGlassMode(null, true);
                 }
+                else if (!ActivationManager.IsFullVersion)
+                {
+                    // Glass is a full-version feature, as on the toolbar.
+                    UI.Dialogs.Helpers.YesNoDialog.ShowNotActivatedYesNoDialog();
+                }
                 else
                 {
                     windowItem.EnableGlassMode(null, null, false, true);

@@ -905,12 +905,12 @@ namespace WindowTop.UI
         }
 
         /// <summary>
-        /// Ignored before a window is set and while hidden, so programmatic slider updates from
-        /// UpdateOpacityButtonUI do not change the window.
+        /// Ignored before a window is set, while hidden and while the popup is closed, so
+        /// programmatic slider updates from UpdateOpacityButtonUI do not change the window.
         /// </summary>
         private void OpacitySlider_ValueChanged(object sender, RoutedPropertyChangedEventArgs<double> e)
         {
-            if (windowItem == null || !IsShown)
+            if (windowItem == null || !IsShown || !opacityPopup.IsOpen)
             {
                 return;
             }
@@ -967,7 +967,7 @@ namespace WindowTop.UI
                     });
                 }, () =>
                 {
-                    opacityClickThroughCheckbox.IsChecked = false;
+                    WpfHelpers.RunInUiThread(() => opacityClickThroughCheckbox.IsChecked = false);
                 });
             }
             else

@@ -1,6 +1,7 @@
 // Stand-in for the FluentWPF library (not served by any registry here): a window and a popup
 // with a translucent background in place of the real acrylic blur.
 using System.Windows;
+using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
@@ -16,5 +17,15 @@ namespace SourceChord.FluentWPF
 
     public class AcrylicPopup : Popup
     {
+        /// <summary>
+        /// The content gets the same background as the window, so the popup has no holes.
+        /// </summary>
+        protected override void OnInitialized(System.EventArgs e)
+        {
+            base.OnInitialized(e);
+            UIElement content = Child;
+            Child = null;
+            Child = new Border { Background = new SolidColorBrush(Color.FromArgb(0xCC, 0xF3, 0xF3, 0xF3)), Child = content };
+        }
     }
 }

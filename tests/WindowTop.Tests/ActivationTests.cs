@@ -42,6 +42,10 @@ namespace WindowTop.Tests
             Assert.False(ActivationManager.IsTrialMode);
             Assert.False(ActivationManager.IsFullVersion);
             Assert.Equal(0, ActivationManager.DaysLeft);
+
+            // A start date in the future doesn't lengthen the trial.
+            StartTrialDaysAgo(-100);
+            Assert.False(ActivationManager.IsFullVersion);
         }
 
         [Fact]
