@@ -84,6 +84,15 @@ namespace WindowTop.UI.Features.ShrinkBox
         }
 
         /// <summary>
+        /// The menu window goes away with its root submenu; the nested ones are skipped.
+        /// </summary>
+        private void ShrinkContextMenu_OnSubmenuClosed(object sender, RoutedEventArgs e)
+        {
+            if (e.OriginalSource == ShrinkContextMenu)
+                Hide();
+        }
+
+        /// <summary>
         /// Every menu action is blocked, and a dialog shown, unless the app is activated as the
         /// full version.
         /// </summary>

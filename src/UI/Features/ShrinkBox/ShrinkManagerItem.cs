@@ -146,7 +146,7 @@ namespace WindowTop.UI.Features.ShrinkBox
             Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_ENABLED");
             Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_TASKBAR_BUTTON");
             Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_IS_LIVE_PREVIEW");
-            Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_OLD_EX_STYLE");
+            Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_WIN_MAXIMIZED");
             Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_WIN_X_POS");
             Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_WIN_Y_POS");
             Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_WIN_X_SIZE");
@@ -654,7 +654,7 @@ namespace WindowTop.UI.Features.ShrinkBox
 
         /// <summary>
         /// Counts as restored only if opacity is above 2, the taskbar button is present when the
-        /// window should have one, and more than 15% of the window is on screen.
+        /// window should have one, and more than 15% of a window that isn't minimized is on screen.
         /// </summary>
         public bool IsVisibilityRestored()
         {
@@ -663,7 +663,8 @@ namespace WindowTop.UI.Features.ShrinkBox
                 return false;
             if (WindowItem.WindowShouldHaveTaskbar && !Win32Wrapper.IsWindowHaveTaskbarButton(WindowItem.Hwnd))
                 return false;
-            if (IsWindowIsTooOffscreen(WindowItem))
+            // A minimized window sits far off screen while it is where the user put it.
+            if (!(Win32Native.IsWindowVisible(WindowItem.Hwnd) && Win32Wrapper.IsWindowMinimized(WindowItem.Hwnd)) && IsWindowIsTooOffscreen(WindowItem))
                 return false;
             return true;
         }
