@@ -121,6 +121,7 @@ namespace WindowTop.UI.Settings.Views
 			// list view.
 			ProgramsListView.Items.Remove(button.Parent);
 			Values.Exclusions.Items.Remove(button.ProcessName);
+			WindowManager.OnExclusionModeUpdated();
 			WindowTop.Settings.Save();
 		}
 

@@ -1,16 +1,15 @@
 using System;
-using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;
 using Microsoft.Win32;
 using Unclassified.TxLib;
-using WindowTop.Logic;
 
 namespace WindowTop.UI.Settings.Views
 {
     /// <summary>
-    /// Offers the programs of the windows being tracked that the exclusion list does not hold yet,
+    /// Offers the running programs with a window that the exclusion list does not hold yet,
     /// or any .exe through a file dialog. Choosing one raises AddProcessEvent and closes the window.
     /// </summary>
     public partial class ExclusionsView_SelectProcessWindow
@@ -34,13 +33,9 @@ namespace WindowTop.UI.Settings.Views
             BrowseButton.Content = Tx.T("Browse");
             AddButton.Content = Tx.T("Add");
 
-            List<string> processNames;
-            lock (WindowManager.Windows)
-            {
-                // Shrink boxes are listed as windows of their own but belong to no program.
-                processNames = WindowManager.Windows.Where(window => window.ShrinkParentWindow == null)
-                    .Select(window => window.ProcessName).ToList();
-            }
+            // Not the tracked windows: in white-list mode only the listed programs are tracked.
+            var processNames = Process.GetProcesses().Where(process => process.MainWindowHandle != IntPtr.Zero)
+                .Select(process => process.ProcessName + ".exe");
             ProcessesListBox.ItemsSource = processNames.Distinct()
                 .Where(processName => !exclusionsView.IsProcessAlreadyListed(processName))
                 .OrderBy(processName => processName, StringComparer.OrdinalIgnoreCase);
