@@ -142,8 +142,9 @@ namespace WindowTop
                             if (sw.Elapsed.Seconds >= 20)
                             {
 
-                                ToastManager.ShowError(Tx.T("Failed to run WindowTop as Admin_ The original process did not exited in a reasonable time"));
-                                Application.Current.Shutdown();
+                                // The copy ends when the toast closes, so the toast is seen.
+                                ToastManager.ShowError(Tx.T("Failed to run WindowTop as Admin_ The original process did not exited in a reasonable time"),
+                                    onClose: () => Application.Current.Shutdown());
                                 return;
                             }
 

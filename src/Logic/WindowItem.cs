@@ -226,7 +226,7 @@ namespace WindowTop.Logic
 
         /// <summary>
         /// Restores the window when it leaves the list: closes the highlighter, stops shrinking,
-        /// and undoes dark, glass and user-set opacity and topmost. Each effect is waited on for up
+        /// and undoes dark, glass, click-through and user-set opacity and topmost. Each effect is waited on for up
         /// to 5 seconds so they are undone one after another.
         /// </summary>
         public void OnWindowUnlisted()
@@ -253,6 +253,10 @@ namespace WindowTop.Logic
                     var resetEvent = new AutoResetEvent(false);
                     DisableGlassMode(() => resetEvent.Set(), false);
                     resetEvent.WaitOne(5000);
+                }
+                // A closed window has nothing to undo, and this would report an error for it.
+                if (IsClickThrough && Win32Wrapper.WinExists(Hwnd)) {
+                    DisableClickThrough();
                 }
                 // Opacity that the window already had on its own is left as it was.
                 if (IsOpacityMode && isOpacityByUser) {

@@ -274,13 +274,14 @@ namespace WindowTop.Logic
                             continue;
                         }
 
-                        window = new WindowItem(hwnd, null, opacity, isShrinkSetted);
-
-                        // Skip if the window process is in the ignore list
-                        if (filterIgnoredWindows && Settings.Values.Exclusions.ShouldBeIgnored(window.ProcessName))
+                        // Skip if the window process is in the ignore list. This comes first, since
+                        // a new WindowItem applies the program's saved effects.
+                        if (filterIgnoredWindows && Settings.Values.Exclusions.ShouldBeIgnored(Win32Wrapper.GetProcessByHwnd(hwnd)?.ProcessName + ".exe"))
                         {
                             continue;
                         }
+
+                        window = new WindowItem(hwnd, null, opacity, isShrinkSetted);
                     }
 
                     window.ZOrder = zIndex;
