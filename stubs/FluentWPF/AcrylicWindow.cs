@@ -9,9 +9,14 @@ namespace SourceChord.FluentWPF
 {
     public class AcrylicWindow : Window
     {
+        /// <summary>
+        /// The translucent background of the windows and popups.
+        /// </summary>
+        internal static readonly Brush AcrylicBackground = new SolidColorBrush(Color.FromArgb(0xCC, 0xF3, 0xF3, 0xF3));
+
         public AcrylicWindow()
         {
-            Background = new SolidColorBrush(Color.FromArgb(0xCC, 0xF3, 0xF3, 0xF3));
+            Background = AcrylicBackground;
         }
     }
 
@@ -25,7 +30,7 @@ namespace SourceChord.FluentWPF
             base.OnInitialized(e);
             UIElement content = Child;
             Child = null;
-            Child = new Border { Background = new SolidColorBrush(Color.FromArgb(0xCC, 0xF3, 0xF3, 0xF3)), Child = content };
+            Child = new Border { Background = AcrylicWindow.AcrylicBackground, Child = content };
         }
     }
 }
