@@ -63,11 +63,19 @@ namespace WindowTop {
                     get => lastUpdateCheckTime;
                     set => SetValue(value, ref lastUpdateCheckTime);
                 }
+                /// <summary>
+                /// The RSS feed of released versions that the update check reads.
+                /// </summary>
+                public string FeedUrl {
+                    get => feedUrl;
+                    set => SetValue(value, ref feedUrl);
+                }
 
                 #region private field members
 
                 private bool includeBetaVersions;
                 private string lastUpdateCheckTime;
+                private string feedUrl = "http://updates.example/category/stable_versions_win10_2004/feed/";
 
                 #endregion
             }

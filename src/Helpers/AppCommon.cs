@@ -231,7 +231,7 @@ namespace WindowTop.Helpers
                 return;
             }
 
-            HttpWebRequest request = (HttpWebRequest)WebRequest.Create("http://updates.example/category/stable_versions_win10_2004/feed/");
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(Settings.Values.General.Updates.FeedUrl);
             request.AutomaticDecompression = DecompressionMethods.GZip | DecompressionMethods.Deflate;
             try
             {
