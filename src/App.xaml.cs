@@ -116,8 +116,10 @@ namespace WindowTop
                         // the app instance is trying to run as admin
                         int id = int.Parse(e.Args[1]);
 
-                        // get the process instance that started this "launcher" instance
-                        appProcess = Process.GetProcessById(id);
+                        // get the process instance that started this "launcher" instance; one that
+                        // has already exited gives null
+                        try { appProcess = Process.GetProcessById(id); }
+                        catch (ArgumentException) { appProcess = null; }
 
                         if(appProcess != null)
                         {

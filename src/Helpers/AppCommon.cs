@@ -111,7 +111,7 @@ namespace WindowTop.Helpers
                 return false;
             }
 
-            var p = new Process();
+            using var p = new Process();
             p.StartInfo = new ProcessStartInfo
             {
                 WindowStyle = ProcessWindowStyle.Hidden,
@@ -257,9 +257,12 @@ namespace WindowTop.Helpers
                                     break;
 
                                 onNewVersionEvent?.Invoke(newVersion);
-                                break;
+                                return;
                             }
                         }
+
+                        // Told only once the feed was read and held no newer version.
+                        onLastVersionEvent?.Invoke();
                     }
                     catch (Exception err)
                     {
@@ -275,10 +278,6 @@ namespace WindowTop.Helpers
                     App.Instance.ToastManager.ShowError(string.Format(Tx.T("Failed to check for updates_ Error_ X"), err.Message));
                 onFailureEvent?.Invoke();
             }
-
-            // Runs right after the request is issued, before the callback, and also after
-            // onFailureEvent. It is skipped only when the entry assembly version is missing.
-            onLastVersionEvent?.Invoke();
         }
 
         public static bool IsAppAlreadyRunning()

@@ -251,13 +251,12 @@ namespace WindowTop.Logic
 								previousElementIndex--)
 							{
 								if (WindowManager.Windows[previousElementIndex].IsMinimized()) continue;
-								// An element is treated as hidden when its origin lies at or past
-								// an earlier non-minimized window's origin and its width and
-								// height are no larger than that window's.
+								// An element is treated as hidden when it lies wholly inside an
+								// earlier non-minimized window.
 								if (left >= WindowManager.Windows[previousElementIndex].X &&
-								    xSize <= WindowManager.Windows[previousElementIndex].XSize &&
+								    left + xSize <= WindowManager.Windows[previousElementIndex].X + WindowManager.Windows[previousElementIndex].XSize &&
 								    top >= WindowManager.Windows[previousElementIndex].Y &&
-								    ySize <= WindowManager.Windows[previousElementIndex].YSize)
+								    top + ySize <= WindowManager.Windows[previousElementIndex].Y + WindowManager.Windows[previousElementIndex].YSize)
 								{
 									isElementPositionOccupiedByOtherRootElementWindow = true;
 									break;
@@ -350,6 +349,7 @@ namespace WindowTop.Logic
 
 			threadToProcessItemsPositions = new Thread(UpdateDomElementPositionsThread);
 			threadToProcessItemsPositions.Start();
+			IsRunning = true;
 		}
 
 		public static void StopElementsManager()
@@ -678,7 +678,9 @@ namespace WindowTop.Logic
                 bool found = FindElementAvailablePosition(wpfWindowElement, otherWindowElements,
                     windowElement.X, windowElement.Y, screenElements, out foundPos, out newX, out newY,
                     recursiveCount + 1);
-                if (!found)
+                // A search that placed the window without an exact fit returns false, so its
+                // foundPos is read too.
+                if (!found && !foundPos)
                 {
                     // A failed start point is dropped and the scan restarts from index 0 (i = -1
                     // then ++). The list therefore shrinks until a position is found or it is
@@ -762,10 +764,10 @@ namespace WindowTop.Logic
 								int newX;
 								int newY;
 								bool foundPosition;
-								// A copy is passed because the search removes entries from the
-								// list it receives.
+								// A copy for each window is passed because the search removes
+								// entries from the list it receives.
 								FindElementAvailablePosition(wpfWindowElement,
-									cachedWpfElementsList,
+									new List<WpfWindowScreenElement>(cachedWpfElementsList),
 									wpfWindowElement.StartX, wpfWindowElement.StartY, domElements, out foundPosition,
 									out newX, out newY, 0);
 								if (!foundPosition)

@@ -642,7 +642,8 @@ namespace WindowTop.Logic
                 return false;
             }
             IsSetTopMode = enable;
-            IsTopByUser = enable;
+            // A window that was topmost before it was listed keeps counting as topmost on its own.
+            IsTopByUser = enable && !originalSetTop;
             if (HighlightMode) {
                 if (enable) {
                     if (HighlightMode) {
@@ -904,10 +905,11 @@ namespace WindowTop.Logic
                     } else {
                         App.Instance.ToastManager.ShowError(T("Failed to enable glass mode") + " Error: Failed to start the renderer process");
                         // A failed start can leave the window at the opacity the renderer set, so
-                        // the known level is written back.
-                        if (Win32Wrapper.GetWindowOpacity(Hwnd) != OpacityLevel) {
+                        // the known level is written back: opaque unless opacity mode is on.
+                        byte level = IsOpacityMode ? OpacityLevel : (byte)255;
+                        if (Win32Wrapper.GetWindowOpacity(Hwnd) != level) {
                             log.Warn("Opacity level was changed by the renderer process. Restoring now");
-                            Win32Wrapper.SetWindowOpacity(Hwnd, OpacityLevel);
+                            Win32Wrapper.SetWindowOpacity(Hwnd, level);
                         }
                         onFailure?.Invoke();
                     }
@@ -1206,9 +1208,10 @@ namespace WindowTop.Logic
                     EnableGlassMode(force : true, resetCrashCount: false);
                 } else {
                     log.Error("Renderer crashed {0} times. Disabling glass mode feature", 5);
-                    if (Win32Wrapper.GetWindowOpacity(Hwnd) != OpacityLevel) {
+                    byte level = IsOpacityMode ? OpacityLevel : (byte)255;
+                    if (Win32Wrapper.GetWindowOpacity(Hwnd) != level) {
                         log.Warn("The opacity level was not restored. Restoring");
-                        Win32Wrapper.SetWindowOpacity(Hwnd, OpacityLevel);
+                        Win32Wrapper.SetWindowOpacity(Hwnd, level);
                     }
                     IsGlassMode = false;
                     RendererCrashCount = 0;
@@ -1529,16 +1532,16 @@ namespace WindowTop.Logic
                 if (topLeftIn && topRightIn && downLeftIn && downRightIn) {
                     intersectionArea = secondWindow.XSize * secondWindow.YSize;
                 } else if (topLeftIn && topRightIn) {
-                    intersectionArea = secondWindow.XSize *
+                    intersectionArea = this.XSize *
                         (secondWindow.Y + secondWindow.YSize - this.Y);
                 } else if (downLeftIn && downRightIn) {
-                    intersectionArea = secondWindow.XSize *
+                    intersectionArea = this.XSize *
                         (this.Y + this.YSize - secondWindow.Y);
                 } else if (topLeftIn && downLeftIn) {
-                    intersectionArea = secondWindow.YSize *
+                    intersectionArea = this.YSize *
                         (secondWindow.X + secondWindow.XSize - this.X);
                 } else if (topRightIn && downRightIn) {
-                    intersectionArea = secondWindow.YSize *
+                    intersectionArea = this.YSize *
                         (this.X + this.XSize - secondWindow.X);
                 } else if (topLeftIn) {
                     intersectionArea = 

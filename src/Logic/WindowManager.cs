@@ -71,8 +71,8 @@ namespace WindowTop.Logic
             watch_handleFailureEvents = Stopwatch.StartNew();
             var windows = Windows;
             // The toolbar and arrow are created first, because the scan compares every handle
-            // against their Hwnd values. Hidden windows are included and OnWindowAdded is not
-            // called.
+            // against their Hwnd values. Hidden windows are included, and OnWindowAdded runs for
+            // each, because it recovers the shrink boxes lost by an earlier run.
             GetNewWindowsAndRefreshZOrders(ref windows, true, false, true);
             isToolbarEnabled = Settings.Values.ToolBar.Enabled;
             watch_2Sec = Stopwatch.StartNew();
@@ -289,8 +289,7 @@ namespace WindowTop.Logic
 
                     // Only newly listed windows get this call; windows already in the list only
                     // have their ZOrder refreshed, so it runs once per window while it stays
-                    // listed. Init passes false, so windows found at start-up are listed without
-                    // it.
+                    // listed.
                     if (processWindowAdded)
                     {
                         window.OnWindowAdded();
@@ -412,9 +411,12 @@ namespace WindowTop.Logic
                                         if (!TopArrow.IsShown) // Show the arrow everytime that a window is found to not have issues with non-mouse-event position changes
                                             TopArrow.ShowArrow();
                                     }), false, 1000);
-                                    // The break also skips failure handling for the rest of the
-                                    // windows in this pass. It runs for them on a later pass
-                                    // instead.
+                                    // The break would skip failure handling for this and the
+                                    // later windows, so it runs for them here before the
+                                    // stopwatch is restarted below.
+                                    if (handleFailureEvent)
+                                        foreach (var laterWindow in Windows.SkipWhile(w => w != windowItem))
+                                            laterWindow.HandleFailuresEvents();
                                     break; // finish for each detection
                                 }
                             }
