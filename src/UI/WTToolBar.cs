@@ -443,7 +443,7 @@ namespace WindowTop.UI
                 // The measured width corrects xSize, which starts at -1 or holds a WPF width in
                 // device-independent units; if it differs, the toolbar is placed again with the
                 // real pixel width.
-                var width = rect.Right - rect.Left + 1;
+                var width = rect.Right - rect.Left;
                 if (width != (int)xSize)
                 {
                     xSize = width;
@@ -922,15 +922,16 @@ namespace WindowTop.UI
             SetOpacityValue(level, updateSlider: false);
             SetButtonSelectedStyle(opacityButton, enable);
             setOpacityButtonSelected = enable;
-            // Only the styles of glass and dark are cleared here; their selected flags are left as
-            // they were.
+            // Setting the opacity turns glass and dark mode off, so their buttons are unselected.
             if (setGlassButtonSelected)
             {
                 SetButtonSelectedStyle(glassButton, false);
+                setGlassButtonSelected = false;
             }
             if (setDarkButtonSelected)
             {
                 SetButtonSelectedStyle(setDarkButton, false);
+                setDarkButtonSelected = false;
             }
 
             windowItem?.SetOpacityLevel(level);

@@ -78,12 +78,12 @@ namespace WindowTop.UI
             
             Win32Native.RECT winRect = new Win32Native.RECT();
 
-            // Where DWM reports the rectangle, the measured size replaces the XAML size, with both
-            // edges counted. Example: Left 100 and Right 135 give an XSize of 36.
+            // Where DWM reports the rectangle, the measured size replaces the XAML size; Right and
+            // Bottom lie just past the edges. Example: Left 100 and Right 136 give an XSize of 36.
             bool success = Win32Wrapper.DwmGetWindowRect(Hwnd, ref winRect);
             if (success) {
-                XSize = winRect.Right - winRect.Left + 1;
-                YSize = winRect.Bottom - winRect.Top + 1;
+                XSize = winRect.Right - winRect.Left;
+                YSize = winRect.Bottom - winRect.Top;
             }
 
             // placementOption is never assigned here, so it keeps its default of Center and the

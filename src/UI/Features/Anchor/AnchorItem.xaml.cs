@@ -118,8 +118,8 @@ namespace WindowTop.UI.Features.Anchor
                     Win32Native.RECT rect = new RECT();
                     Win32Native.GetWindowRect(NativeHwnd, ref rect);
 
-                    // Only Left and Top are compared and copied; Right and Bottom keep their
-                    // values from the press.
+                    // Only Left and Top are compared; a move takes the whole rect and the monitor
+                    // again, as the anchor may have crossed screens.
                     if (rect.Left == lastRect.Left && rect.Top == lastRect.Top)
                     {
                         if (lastClickTime.Elapsed.TotalMilliseconds <= 500.0)
@@ -131,6 +131,7 @@ namespace WindowTop.UI.Features.Anchor
                     {
                         lastRect.Left = rect.Left;
                         lastRect.Top = rect.Top;
+                        UpdateCurrentRectAndMonitor();
 
                         if (ScreenElement != null)
                         {

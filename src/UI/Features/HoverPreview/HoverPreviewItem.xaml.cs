@@ -156,10 +156,10 @@ namespace WindowTop.UI.Features.HoverPreview
             
             Left = WpfHelpers.DpiXConvertToVirtual(x);
             Top = WpfHelpers.DpiYConvertToVirtual(y);
-            Width = xSize; Height = ySize;
+            Width = WpfHelpers.DpiXConvertToVirtual(xSize); Height = WpfHelpers.DpiYConvertToVirtual(ySize);
 
-            // The destination covers this whole window, relative to its own client area.
-            dwmThumbnailProperties.rcDestination = new Win32Native.RECT(0, 0, (int)Width, (int)Height);
+            // The destination covers this whole window, relative to its own client area, in pixels.
+            dwmThumbnailProperties.rcDestination = new Win32Native.RECT(0, 0, xSize, ySize);
             // Starts fully transparent; the animation loop raises it to 255.
             dwmThumbnailProperties.opacity = 0;
             hr = Win32Native.DwmUpdateThumbnailProperties(phThumbnailId, ref dwmThumbnailProperties);

@@ -34,8 +34,9 @@ namespace WindowTop.UI.Features.ShrinkBox
             // field is null and alignment is left as it is.
             _menuDropAlignmentField = typeof(SystemParameters).GetField("_menuDropAlignment", BindingFlags.NonPublic | BindingFlags.Static);
             EnsureStandardPopupAlignment();
-            // A static event holding a static handler, so it is subscribed again for every menu
-            // created.
+            // A static event holding a static handler, so it is taken off first and every menu
+            // created leaves one subscription.
+            SystemParameters.StaticPropertyChanged -= SystemParameters_StaticPropertyChanged;
             SystemParameters.StaticPropertyChanged += SystemParameters_StaticPropertyChanged;
 
             this.managerItem = managerItem;

@@ -23,7 +23,7 @@ namespace WindowTop.UI.Features.ShrinkBox
 
         /// <summary>
         /// DWM thumbnail handle; zero means none is registered. It is released in Close and
-        /// replaced by each ReRegisterDwmPreview.
+        /// before each ReRegisterDwmPreview registers a new one.
         /// </summary>
         private IntPtr phThumbnailId;
 
@@ -270,7 +270,7 @@ namespace WindowTop.UI.Features.ShrinkBox
                     ResizeMode = ResizeMode.CanResize;
 
                     // check if it was a double click
-                    if (lastXPos == (int)WpfHelpers.DpiYConvertToReal(Left)
+                    if (lastXPos == (int)WpfHelpers.DpiXConvertToReal(Left)
                         && lastYPos == (int)WpfHelpers.DpiYConvertToReal(Top))
                     {
                         // double click !
@@ -635,6 +635,8 @@ namespace WindowTop.UI.Features.ShrinkBox
         {
             errorMessage = null;
 
+            if (phThumbnailId != IntPtr.Zero)
+                Win32Native.DwmUnregisterThumbnail(phThumbnailId);
             int dwmStatus = Win32Native.DwmRegisterThumbnail(Hwnd, ShrinkManager.WindowItem.Hwnd, out phThumbnailId);
             if (dwmStatus != 0)
             {

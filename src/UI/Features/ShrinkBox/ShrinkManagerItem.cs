@@ -102,7 +102,11 @@ namespace WindowTop.UI.Features.ShrinkBox
             // save every state required
             if (WindowItem.WindowShouldHaveTaskbar)
                 Win32Native.SetProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_TASKBAR_BUTTON", new IntPtr(1));
-            Win32Native.SetProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_IS_LIVE_PREVIEW", new IntPtr(1)); // will always be this way
+            // Removed when off, since live preview can be switched off while the box is open.
+            if (IsLivePreviewMode)
+                Win32Native.SetProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_IS_LIVE_PREVIEW", new IntPtr(1));
+            else
+                Win32Native.RemoveProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_IS_LIVE_PREVIEW");
             if (wasMaximized)
                 Win32Native.SetProp(WindowItem.Hwnd, "PROP_WINDOWTOP_SHRINK_WIN_MAXIMIZED", new IntPtr(1));
             // shrink
@@ -177,6 +181,7 @@ namespace WindowTop.UI.Features.ShrinkBox
             }
             IsMouseInteract = Values.Features.Shrink.EnableMouseInteract;
             IsAutoMoveEnabled = Values.Features.Shrink.AutoPosition;
+            defaultSettingsLoaded = true;
         }
 
         /// <summary>
@@ -320,6 +325,8 @@ namespace WindowTop.UI.Features.ShrinkBox
             {
                 ShrinkBoxItem.Close();
                 ShrinkBoxItem = null;
+                // The window hidden above for live preview is shown again.
+                if (!recoveryMode && livePreviewMode) UnHideOriginalWindow();
                 if (onFailure != null) onFailure(errorMessage);
                 return;
             }
@@ -389,17 +396,19 @@ namespace WindowTop.UI.Features.ShrinkBox
         // direct movings from the user or snapping was not auto moving, it went to the snap position with the help of the OnMouseMove message, which is not a problem
         public void OnPosChanging()
         {
-            if (_wpfWindowScreenElement != null)
+            // Read once, since DisableAutoPosition may clear the field from another thread.
+            var element = _wpfWindowScreenElement;
+            if (element != null)
             {
                 Win32Native.RECT shrinkPos = new Win32Native.RECT();
                 Win32Native.GetWindowRect(ShrinkBoxItem.Hwnd, ref shrinkPos);
-                _wpfWindowScreenElement.AutoMove = false;
-                _wpfWindowScreenElement.StartX = shrinkPos.Left;
-                _wpfWindowScreenElement.StartY = shrinkPos.Top;
-                _wpfWindowScreenElement.X = shrinkPos.Left;
-                _wpfWindowScreenElement.Y = shrinkPos.Top;
-                _wpfWindowScreenElement.XSize = shrinkPos.Right - shrinkPos.Left;
-                _wpfWindowScreenElement.YSize = shrinkPos.Bottom - shrinkPos.Top;
+                element.AutoMove = false;
+                element.StartX = shrinkPos.Left;
+                element.StartY = shrinkPos.Top;
+                element.X = shrinkPos.Left;
+                element.Y = shrinkPos.Top;
+                element.XSize = shrinkPos.Right - shrinkPos.Left;
+                element.YSize = shrinkPos.Bottom - shrinkPos.Top;
             }
         }
 

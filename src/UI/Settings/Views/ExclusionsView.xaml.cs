@@ -29,6 +29,8 @@ namespace WindowTop.UI.Settings.Views
 			InitializeComponent();
 
 			SettingsWindow.CurrentInstance.Activated += CurrentInstanceOnActivated;
+			// The window's event would keep this page alive, so the finaliser alone never runs.
+			Unloaded += (sender, args) => SettingsWindow.CurrentInstance.Activated -= CurrentInstanceOnActivated;
 
 			// The PRO label stays visible in this case and links to the license page.
 			if (!ActivationManager.IsFullVersion)

@@ -203,8 +203,10 @@ namespace WindowTop.UI.Settings.Views
             // value.
             if (!OnHotKeyChangedEvent(HotKeySetTopEditControl)) return;
             HotKeys.ActiveWinSetTop = HotKeySetTopEditControl.HotKey;
-            // Re-registers global hotkeys straight away once a valid set-top key has been stored.
-            HotKeyManager.LoadHotKeys();
+            // Re-registers global hotkeys straight away once a valid set-top key has been stored,
+            // unless the page is capturing key presses.
+            if (!IsHotKeysWindowActive)
+                HotKeyManager.LoadHotKeys();
         }
 
         private void HotKeyOpacityEditControl_OnHotKeyChanged(object sender, EventArgs e)

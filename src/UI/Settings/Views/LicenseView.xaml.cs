@@ -26,8 +26,8 @@ namespace WindowTop.UI.Settings.Views
 
         private void Hyperlink_RequestNavigate(object sender, RequestNavigateEventArgs e)
         {
-            // The URI is opened through the shell so the default browser handles it, and the
-            // handler waits until that process exits.
+            // The URI is opened through the shell so the default browser handles it; the handler
+            // does not wait for it, since the shell may hand it to a browser already running.
             using (var _ = new Process
             {
                 StartInfo =
@@ -38,7 +38,6 @@ namespace WindowTop.UI.Settings.Views
             })
             {
                 _.Start();
-                _.WaitForExit();
             }
 
             e.Handled = true;
