@@ -129,8 +129,6 @@ namespace WindowTop.UI.Features.Anchor
                     }
                     else
                     {
-                        lastRect.Left = rect.Left;
-                        lastRect.Top = rect.Top;
                         UpdateCurrentRectAndMonitor();
 
                         if (ScreenElement != null)
